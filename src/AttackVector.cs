@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// who and onWhom hold unit keys such as "p0"; action holds the action name.
+/// One parsed action: who and onWhom hold unit keys such as "p0"; action holds the action name.
 /// </summary>
 public class AttackVector 
 {
