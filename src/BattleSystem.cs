@@ -42,6 +42,9 @@ public class BattleSystem : MonoBehaviour
     public TMP_InputField console;
     public Button compileButton;
 
+    // The online compiler that PostData sends the player's code to.
+    public string compilerUrl = "https://stage.jdoodle.com/execute";
+
     const string userClientId = "YOUR_CLIENT_ID";
     const string userClientSecret = "YOUR_CLIENT_SECRET";
     const string language = "haskell";
@@ -205,7 +208,7 @@ public class BattleSystem : MonoBehaviour
 
         // Put sends the raw bytes as the body. The header replaces Put's default content type with
         // JSON.
-        using (UnityWebRequest www = UnityWebRequest.Put("https://stage.jdoodle.com/execute", bytes))
+        using (UnityWebRequest www = UnityWebRequest.Put(compilerUrl, bytes))
         {
             www.SetRequestHeader("Content-Type", "application/json");
 

@@ -63,6 +63,9 @@ public class Lvl2 : MonoBehaviour
     public TMP_InputField console;
     public Button compileButton;
 
+    // The online compiler that PostData sends the player's code to.
+    public string compilerUrl = "https://stage.jdoodle.com/execute";
+
     public const string userClientId = "YOUR_CLIENT_ID";
     public const string userClientSecret = "YOUR_CLIENT_SECRET";
     public const string language = "haskell";
@@ -252,7 +255,7 @@ public class Lvl2 : MonoBehaviour
         Debug.Log("started post");
         byte[] bodyRaw = System.Text.Encoding.UTF8.GetBytes(input);
 
-        using (UnityWebRequest www = UnityWebRequest.Put("https://stage.jdoodle.com/execute", bodyRaw))
+        using (UnityWebRequest www = UnityWebRequest.Put(compilerUrl, bodyRaw))
         {
             www.SetRequestHeader("Content-Type", "application/json");
             yield return www.SendWebRequest();
