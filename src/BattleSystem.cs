@@ -287,20 +287,17 @@ public class BattleSystem : MonoBehaviour
                 }
             }
 
-            if (state == BattleState.WON)
+            if (state == BattleState.PLAYERTURN)
             {
-                StartCoroutine(EndBattle());
-            }
-            else
-            {
-                // The enemy acts after any list that didn't end in victory, even if every entry
+                // The enemy acts after any list that didn't end the battle, even if every entry
                 // was rejected.
                 state = BattleState.ENEMYTURN;
                 yield return StartCoroutine(EnemyTurn());
             }
 
-            // EnemyTurn sets LOST itself when the last playable character dies.
-            if (state == BattleState.LOST) { StartCoroutine(EndBattle()); }
+            // The player's list may have set WON or LOST; EnemyTurn sets LOST itself when the last
+            // playable character dies.
+            if (state == BattleState.WON | state == BattleState.LOST) { StartCoroutine(EndBattle()); }
         }
         else {
             dialogueBox.text = "Your function output should be in the format [((Char, Int), Action, (Char, Int))]";
@@ -602,7 +599,7 @@ public class BattleSystem : MonoBehaviour
             // Bonuses reach SaveProgress in the order level, HP, mgk, mana: 1, 3, 2, 0.
             playerUnit.SaveProgress(lvlBonus, hpBonus, mgkBonus, mnBonus);
             dialogueBox.text = "Victory! You can now use RestoreMana action! \n lvl -> " + (playerUnit.unitLevel+lvlBonus) +
-                                "\n dmg +" + mgkBonus +"\n hp +"+ hpBonus + "\n hp +" + mnBonus;
+                                "\n dmg +" + mgkBonus +"\n hp +"+ hpBonus + "\n mana +" + mnBonus;
             
             // The 4-second wait keeps the result readable before the scene changes.
             yield return new WaitForSeconds(4f);

@@ -330,11 +330,7 @@ public class Lvl2 : MonoBehaviour
                 }
                 
             }
-            if(state == BattleState.WON | state == BattleState.LOST)
-            {
-                StartCoroutine(EndBattle());
-            }
-            else
+            if(state == BattleState.PLAYERTURN)
             {
                 state = BattleState.ENEMYTURN;
                 // Iteration follows key order (e0 then e1). A state check lets the enemy turn stop
@@ -348,8 +344,7 @@ public class Lvl2 : MonoBehaviour
                 }
             }
 
-            // After the WON/LOST branch this check runs again, so EndBattle can be started twice
-            // in that case.
+            // EndBattle is started once, whether the player's list or the enemies ended the battle.
             if(state == BattleState.WON | state == BattleState.LOST)
             {
                 StartCoroutine(EndBattle());
