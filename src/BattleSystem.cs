@@ -148,7 +148,7 @@ public class BattleSystem : MonoBehaviour
         AttackUsed();
 
         // Stays disabled until the reply is handled, so a second request can't start meanwhile.
-        // Every rejection path turns it back on.
+        // Every rejected request turns it back on; a replayed turn leaves that to PlayerTurn.
         compileButton.interactable = false;
 
         dialogueBox.text = "Compiling...";
@@ -319,7 +319,6 @@ public class BattleSystem : MonoBehaviour
         {
             Debug.Log("Wrong length");
             dialogueBox.text = "Your function output seems to have missing/exsessive elements";
-            compileButton.interactable = true;
         }
         else if (
             !Char.IsLetter(attackElements[0].ToCharArray()[0]) ||
@@ -329,7 +328,6 @@ public class BattleSystem : MonoBehaviour
         {
             Debug.Log("Wrong format");
             dialogueBox.text = "Your function output should be in the format [((Char, Int), Action, (Char, Int))]";
-            compileButton.interactable = true;
         }
         else {
             Debug.Log("Correct attack format - processing");

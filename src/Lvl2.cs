@@ -165,7 +165,7 @@ public class Lvl2 : MonoBehaviour
             return;
         }
         // The console is cleared and the button disabled before the request, so only one
-        // submission runs at a time. HandleErrors or ProcessResponse re-enable it.
+        // submission runs at a time. HandleErrors, ProcessResponse or PlayerTurn re-enable it.
         AttackUsed();
         compileButton.interactable = false;
         dialogueBox.text = "Compiling...";
@@ -373,7 +373,6 @@ public class Lvl2 : MonoBehaviour
             Debug.Log("Wrong length");
             dialogueBox.text = "Your function output seems to have missing/exsessive elements";
             yield return new WaitForSeconds(2f);
-            compileButton.interactable = true;
         }
         else
         {
@@ -442,7 +441,6 @@ public class Lvl2 : MonoBehaviour
                 Debug.Log("Wrong format");
                 dialogueBox.text = "Your function output should be in the format [((Char, Int), Action, (Char, Int))]";
                 yield return new WaitForSeconds(2f);
-                compileButton.interactable = true;
             }
         }
     }
