@@ -283,7 +283,7 @@ public class BattleSystem : MonoBehaviour
                 if (state == BattleState.PLAYERTURN)
                 {
                     Debug.Log(individualAttack);
-                    yield return StartCoroutine(InrepretIndividualAttack(individualAttack));
+                    yield return StartCoroutine(InterpretIndividualAttack(individualAttack));
                 }
             }
 
@@ -307,7 +307,7 @@ public class BattleSystem : MonoBehaviour
     }
 
     //[('p', 0), SwordSlash, ('e', 1)]( \n)?
-    IEnumerator InrepretIndividualAttack(string attackString) {
+    IEnumerator InterpretIndividualAttack(string attackString) {
         // Strips quotes, brackets, parentheses and newlines, then splits on commas.
         // (('p',0),SwordSlash,('e',0)) becomes p, 0, SwordSlash, e, 0. Elements must carry no
         // spaces, because " e" fails the letter check.

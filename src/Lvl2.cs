@@ -326,7 +326,7 @@ public class Lvl2 : MonoBehaviour
                 if(state == BattleState.PLAYERTURN)
                 {
                     Debug.Log(attack);
-                    yield return StartCoroutine(InrepretIndividualAttack(attack));
+                    yield return StartCoroutine(InterpretIndividualAttack(attack));
                 }
                 
             }
@@ -361,7 +361,7 @@ public class Lvl2 : MonoBehaviour
             compileButton.interactable = true;
         }
     }
-    IEnumerator InrepretIndividualAttack(string attackString)
+    IEnumerator InterpretIndividualAttack(string attackString)
     {
         // Strips tuple punctuation and quotes, leaving five comma-separated fields. Example:
         // "(('p',0),Heal,('p',0))" becomes p,0,Heal,p,0.
