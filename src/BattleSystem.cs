@@ -189,15 +189,15 @@ public class BattleSystem : MonoBehaviour
         string enemyInit = "\nlet " + enemyUnit.unitName + " = Enemy "+ "\"" + enemyUnit.unitName + "\" ('e', 0) " + enemyUnit.damage.ToString() + " " + enemyUnit.currentHP.ToString();
         // SUCCESS is printed before the action list, so ProcessResponse can tell a run that
         // reached main from a failed compile.
-        string meat = haskellCode +
-                      "\nmain =  do" +
-                      playerInit +
-                      enemyInit +
-                      "\nprint(\"SUCCESS\")" +
-                      "\nprint(" + stdInput + ")";
-        Debug.Log("Made script: " + meat);
+        string script = haskellCode +
+                        "\nmain =  do" +
+                        playerInit +
+                        enemyInit +
+                        "\nprint(\"SUCCESS\")" +
+                        "\nprint(" + stdInput + ")";
+        Debug.Log("Made script: " + script);
 
-        return meat;
+        return script;
     }
 
     // Sends the JSON data to the server with a put request
@@ -592,12 +592,12 @@ public class BattleSystem : MonoBehaviour
         {
             int lvlBonus = 1;
             int hpBonus = 3;
-            int mgkBonus = 2;
-            int mnBonus = 0;
-            // Bonuses reach SaveProgress in the order level, HP, mgk, mana: 1, 3, 2, 0.
-            playerUnit.SaveProgress(lvlBonus, hpBonus, mgkBonus, mnBonus);
+            int dmgBonus = 2;
+            int manaBonus = 0;
+            // Bonuses reach SaveProgress in the order level, HP, damage, mana: 1, 3, 2, 0.
+            playerUnit.SaveProgress(lvlBonus, hpBonus, dmgBonus, manaBonus);
             dialogueBox.text = "Victory! You can now use RestoreMana action! \n lvl -> " + (playerUnit.unitLevel+lvlBonus) +
-                                "\n dmg +" + mgkBonus +"\n hp +"+ hpBonus + "\n mana +" + mnBonus;
+                                "\n dmg +" + dmgBonus +"\n hp +"+ hpBonus + "\n mana +" + manaBonus;
             
             // The 4-second wait keeps the result readable before the scene changes.
             yield return new WaitForSeconds(4f);
