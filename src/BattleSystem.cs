@@ -322,9 +322,9 @@ public class BattleSystem : MonoBehaviour
         }
         else if (
             !Char.IsLetter(attackElements[0].ToCharArray()[0]) ||
-            !int.TryParse(attackElements[1], out int j) ||
+            !int.TryParse(attackElements[1], out _) ||
             !Char.IsLetter(attackElements[3].ToCharArray()[0]) ||
-            !int.TryParse(attackElements[4], out int k))
+            !int.TryParse(attackElements[4], out _))
         {
             Debug.Log("Wrong format");
             dialogueBox.text = "Your function output should be in the format [((Char, Int), Action, (Char, Int))]";

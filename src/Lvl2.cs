@@ -376,15 +376,13 @@ public class Lvl2 : MonoBehaviour
         }
         else
         {
-            int who_int;
-            int on_whom_int;
             // ToCharArray()[0] throws on an empty field. The identifiers rebuilt below, such as
             // "p"+"0", must match the unitIndex keys.
             if (
                 Char.IsLetter(attackTupelArray[0].ToCharArray()[0])
-                && Int32.TryParse(attackTupelArray[1], out who_int) 
+                && Int32.TryParse(attackTupelArray[1], out _) 
                 && Char.IsLetter(attackTupelArray[3].ToCharArray()[0])
-                && Int32.TryParse(attackTupelArray[4], out on_whom_int)
+                && Int32.TryParse(attackTupelArray[4], out _)
             )
             {
                 Debug.Log("Correct attack format - processing");
