@@ -36,7 +36,7 @@ public class Lvl2 : MonoBehaviour
     /// </summary>
     private SortedList<string, Player> alivePlayableCharacters = new SortedList<string, Player>();
     /// <summary>
-    /// ScriptMaker and PlayerAttackUnit assume the enemy keys are "e0" and "e1" for enemyUnit1 and
+    /// ScriptMaker and PlayerAttackEnemy assume the enemy keys are "e0" and "e1" for enemyUnit1 and
     /// enemyUnit2.
     /// </summary>
     private SortedList<string, Unit> aliveEnemies = new SortedList<string, Unit>();
@@ -78,7 +78,7 @@ public class Lvl2 : MonoBehaviour
     }
 
     /// <summary>
-    /// Instantiation must come before SetUpPlayer/SetUpUnit, because those read the spawned
+    /// Instantiation must come before SetUpPlayer/SetUpEnemies, because those read the spawned
     /// components. Add throws if two units share a unitIndex.
     /// </summary>
     IEnumerator SetupBattle()
@@ -97,7 +97,7 @@ public class Lvl2 : MonoBehaviour
         SetUpPlayer();
         Debug.Log("Player set");
 
-        SetUpUnit();
+        SetUpEnemies();
         Debug.Log("Unit set");
 
         // The state stays START during this pause, so OnAttackButton ignores clicks until
@@ -120,7 +120,7 @@ public class Lvl2 : MonoBehaviour
         playerManaSlider.value = playerUnit.currentMana;
     }
 
-    void SetUpUnit()
+    void SetUpEnemies()
     {
         enemy1Name.text = enemyUnit1.unitIndex + ": " + enemyUnit1.unitName;
         enemy1Level.text = "Lvl: " + enemyUnit1.unitLevel.ToString();
@@ -339,7 +339,7 @@ public class Lvl2 : MonoBehaviour
                 {
                     if(state == BattleState.ENEMYTURN)
                     {
-                        yield return StartCoroutine(UnitTurn(enemy));
+                        yield return StartCoroutine(EnemyTurn(enemy));
                     }
                 }
             }
@@ -450,7 +450,7 @@ public class Lvl2 : MonoBehaviour
         if(aliveEnemies.ContainsKey(attackVector.onWhom))
         {
             Unit attackedUnit = aliveEnemies[attackVector.onWhom];
-            yield return StartCoroutine(PlayerAttackUnit(attackingCharacter, attackedUnit));
+            yield return StartCoroutine(PlayerAttackEnemy(attackingCharacter, attackedUnit));
         }
         else
         {
@@ -461,7 +461,7 @@ public class Lvl2 : MonoBehaviour
         }
     }
 
-    IEnumerator PlayerAttackUnit(Player character, Unit enemy)
+    IEnumerator PlayerAttackEnemy(Player character, Unit enemy)
     {
         // Mana is checked only for being above zero, and each slash costs 3. Example: at 2 mana
         // one more slash is allowed and mana clamps to 0.
@@ -477,7 +477,7 @@ public class Lvl2 : MonoBehaviour
             character.PlayAttackAnimation();
             yield return new WaitForSeconds(1f);
             Debug.Log("Playing attack animation");
-            bool isUnitDead = enemy.TakeDamage(character.damage);
+            bool isEnemyDead = enemy.TakeDamage(character.damage);
             // Both enemy sliders are refreshed from their units, so the right bar updates
             // whichever enemy was hit.
             enemy1HPSlider.value = enemyUnit1.currentHP;
@@ -485,7 +485,7 @@ public class Lvl2 : MonoBehaviour
             Debug.Log("Updated ui");
             dialogueBox.text = "Attack was successful!";
             yield return new WaitForSeconds(2f);
-            if(isUnitDead)
+            if(isEnemyDead)
             {
                 enemy.PlayDeadAnimation();
                 if(enemy.unitIndex == "e0")
@@ -595,7 +595,7 @@ public class Lvl2 : MonoBehaviour
         yield return new WaitForSeconds(2f);
     }
 
-    IEnumerator UnitTurn(Unit enemyUnit)
+    IEnumerator EnemyTurn(Unit enemyUnit)
     {
         Debug.Log("Unit turn");
         dialogueBox.text = enemyUnit.unitName + " attacks!";
